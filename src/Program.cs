@@ -35,10 +35,6 @@ namespace FluentMappingModel1
                 }
 
                 MyFirstPersistentClass instance = new MyFirstPersistentClass();
-                // PrimaryKey is mapped as the identity, so running this again against the same
-                // table inserts a second row with id 1 and SaveChanges can fail on a duplicate
-                // key.
-                instance.PrimaryKey = 1;
                 instance.Name = "Name";
                 instance.FriendsCount = 12;
 
